@@ -1,4 +1,3 @@
-using Zalvotia.Ics.OrganizationUnits;
 using Zalvotia.Ics.Face.Clients.Dtos;
 using Zalvotia.Ics.Face.Units;
 using Microsoft.Extensions.DependencyInjection;
