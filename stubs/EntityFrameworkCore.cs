@@ -121,14 +121,13 @@ namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
 
             if (entry.State == EntityState.Added)
             {
-                if (entry.Metadata.FindProperty(nameof(IMultiTenant.TenantId)) != null && entry.Property(nameof(IMultiTenant.TenantId)).CurrentValue == null)
-                    Set(nameof(IMultiTenant.TenantId), CurrentTenant.Id);
+                if (entry.Entity is IMultiTenant { TenantId: null }) Set(nameof(IMultiTenant.TenantId), CurrentTenant.Id);
                 Set("CreationTime", DateTime.Now);
                 return typeof(EntityCreatedEventData<>);
             }
             if (entry.State == EntityState.Deleted) return typeof(EntityDeletedEventData<>);
             Set("LastModificationTime", DateTime.Now);
-            var softDeleted = entry.Metadata.FindProperty(nameof(ISoftDelete.IsDeleted)) != null && entry.Property(nameof(ISoftDelete.IsDeleted)) is { IsModified: true, CurrentValue: true };
+            var softDeleted = entry.Entity is ISoftDelete { IsDeleted: true } && entry.Property(nameof(ISoftDelete.IsDeleted)).IsModified;
             return softDeleted ? typeof(EntityDeletedEventData<>) : typeof(EntityUpdatedEventData<>);
         }
 
