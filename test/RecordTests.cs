@@ -71,9 +71,10 @@ public class RecordTests
 
         Assert.Equal("Alice", (await app.Get<IFaceRecordAppService>().GetCurrentAsync("SN1")).EmployeeName);
         Assert.Equal("Alice", (await app.Get<FaceAttendanceAppService>().GetCurrentAsync("SN1")).EmployeeName);
-        var missing = await app.Get<IFaceRecordAppService>().GetCurrentAsync("SN2");
-        Assert.Equal(("SN2", "", Guid.Empty), (missing.DeviceNo, missing.EmployeeName, missing.EmployeeId));
-        Assert.Equal("3a07cb2a-964e-8762-04bd-1ebb584f3319", (await app.Get<FaceAttendanceAppService>().GetCurrentAsync("SN2")).DeviceNo);
+        foreach (var missing in new[] { await app.Get<IFaceRecordAppService>().GetCurrentAsync("SN2"), await app.Get<FaceAttendanceAppService>().GetCurrentAsync("SN2") })
+        {
+            Assert.Equal(("SN2", "", Guid.Empty), (missing.DeviceNo, missing.EmployeeName, missing.EmployeeId));
+        }
     }
 
     [Fact]
@@ -87,9 +88,10 @@ public class RecordTests
         Assert.Equal(last.Id, (await app.Get<IFaceRecordAppService>().GetEmployeeLastAsync(employeeId)).Id);
         Assert.Equal(last.Id, (await app.Get<FaceAttendanceAppService>().GetEmployeeLastAsync(employeeId)).Id);
         var unknown = Guid.NewGuid();
-        var missing = await app.Get<IFaceRecordAppService>().GetEmployeeLastAsync(unknown);
-        Assert.Equal((unknown, Guid.Empty), (missing.EmployeeId, missing.Id));
-        Assert.Equal("张三", (await app.Get<FaceAttendanceAppService>().GetEmployeeLastAsync(unknown)).EmployeeName);
+        foreach (var missing in new[] { await app.Get<IFaceRecordAppService>().GetEmployeeLastAsync(unknown), await app.Get<FaceAttendanceAppService>().GetEmployeeLastAsync(unknown) })
+        {
+            Assert.Equal((unknown, Guid.Empty, ""), (missing.EmployeeId, missing.Id, missing.EmployeeName));
+        }
     }
 
     [Fact]

@@ -163,10 +163,10 @@ public class FaceAttendanceAppService(
       return new()
       {
          EmployeeId = employeeId ?? Guid.Empty,
-         EmployeeName = "张三",
+         EmployeeName = "",
          FaceImageUrl = "https://cdn.demo.example/face/default.jpg",
          RecordTime = DateTime.Now,
-         DeviceNo = "3a07cb2a-964e-8762-04bd-1ebb584f3319",
+         DeviceNo = deviceNo,
       };
    }
 
