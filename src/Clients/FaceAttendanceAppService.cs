@@ -179,14 +179,14 @@ public class FaceAttendanceAppService(
       Logger.LogError(nameof(GetTodayCountAsync));
       var clientList = await _clientRepository.GetListAsync(x => x.GroupId == groupId);
       var faceClientIdList = clientList.Select(x => x.Id).ToList();
-      var authorizationEmlpyeeIdList = await _faceEmployeeAuthorizationRepository.AsyncExecuter.ToListAsync(
+      var authorizationEmployeeIdList = await _faceEmployeeAuthorizationRepository.AsyncExecuter.ToListAsync(
          (await _faceEmployeeAuthorizationRepository.GetQueryableAsync())
          .Where(x => faceClientIdList.Contains(x.ClientId))
          .Select(x => x.EmployeeId)
          .GroupBy(g => g)
          .Select(g => g.Key));
       var queryable = (await _employeeRepository.GetQueryableAsync())
-                .Where(x => authorizationEmlpyeeIdList.Contains(x.Id));
+                .Where(x => authorizationEmployeeIdList.Contains(x.Id));
       var all = await _employeeRepository.AsyncExecuter.CountAsync(queryable);
       var list = await _repository.GetListAsync(x => x.GroupId == groupId && x.RecordTime >= DateTime.Today);
       var currentDic = new Dictionary<Guid, FaceDirection>();

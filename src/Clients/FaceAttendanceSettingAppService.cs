@@ -23,9 +23,9 @@ namespace Zalvotia.Ics.Face.Clients
 
         public virtual async Task<ListResultDto<FaceAttendanceSettingDto>> GetAllListAsync()
         {
-            var itemas = await _repository.GetListAsync();
+            var items = await _repository.GetListAsync();
             return new ListResultDto<FaceAttendanceSettingDto>(
-                await MapToGetListOutputDtosAsync(itemas));
+                await MapToGetListOutputDtosAsync(items));
             
         }
         public async Task DeleteAllAsync()

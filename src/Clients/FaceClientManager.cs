@@ -46,13 +46,13 @@ namespace Zalvotia.Ics.Face.Clients
             {
                 // GetAsync throws if no camera has this id, and that happens after the old link is
                 // already saved as cleared.
-                var face = await _repository.GetAsync(faceClientId.Value);
+                var faceClient = await _repository.GetAsync(faceClientId.Value);
                 // Skip the write when the camera already points at this record.
-                if (face.ModuleCode != moduleCode || face.BindId != bindId)
+                if (faceClient.ModuleCode != moduleCode || faceClient.BindId != bindId)
                 {
-                    face.ModuleCode = moduleCode;
-                    face.BindId = bindId;
-                    await _repository.UpdateAsync(face);
+                    faceClient.ModuleCode = moduleCode;
+                    faceClient.BindId = bindId;
+                    await _repository.UpdateAsync(faceClient);
                 }
 
             }

@@ -18,16 +18,16 @@ namespace Zalvotia.Ics.Face.LocalEventHandlers
         ITransientDependency
     {
         private readonly ILogger<FaceClientLocalEventHandler> _logger;
-        private readonly IFaceEmployeeAuthorizationRepository _electricFaceEmployeeRepository;
+        private readonly IFaceEmployeeAuthorizationRepository _faceEmployeeAuthorizationRepository;
 
         public FaceClientLocalEventHandler(
             ILogger<FaceClientLocalEventHandler> logger,
-            IFaceEmployeeAuthorizationRepository electricFaceEmployeeRepository
+            IFaceEmployeeAuthorizationRepository faceEmployeeAuthorizationRepository
 
             )
         {
             _logger = logger;
-            _electricFaceEmployeeRepository = electricFaceEmployeeRepository;
+            _faceEmployeeAuthorizationRepository = faceEmployeeAuthorizationRepository;
 
         }
 

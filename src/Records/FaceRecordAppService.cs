@@ -194,10 +194,10 @@ public class FaceRecordAppService : ReadOnlyAppService<
             .GroupBy(x => x.EmployeeId)
             .Select(g => g.Key);
 
-        var authorizationEmlpyeeIdList = await _faceEmployeeAuthorizationRepository.AsyncExecuter.ToListAsync(faceEmployeeAuthorizationQ);
+        var authorizationEmployeeIdList = await _faceEmployeeAuthorizationRepository.AsyncExecuter.ToListAsync(faceEmployeeAuthorizationQ);
 
         var employeeQ = (await _employeeRepository.GetQueryableAsync())
-            .Where(x => authorizationEmlpyeeIdList.Contains(x.Id));
+            .Where(x => authorizationEmployeeIdList.Contains(x.Id));
         // 员工可查看的总人数
         var all = await _employeeRepository.AsyncExecuter.CountAsync(employeeQ);
         var recordList = await _repository.GetListAsync(x => x.GroupId == groupId && x.RecordTime >= DateTime.Today);
