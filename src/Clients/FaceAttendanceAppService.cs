@@ -194,14 +194,13 @@ public class FaceAttendanceAppService(
       {
          currentDic[item.EmployeeId] = item.Direction;
       }
-      var dto = new FacePersonNumberDto()
+      return new FacePersonNumberDto()
       {
          All = all,
          In = list.Where(x => x.Direction == FaceDirection.In).Count(),
          Out = list.Where(x => x.Direction == FaceDirection.Out).Count(),
          Current = currentDic.Where(x => x.Value == FaceDirection.In).Count(),
       };
-      return dto;
    }
 
    /// <summary>
@@ -216,8 +215,6 @@ public class FaceAttendanceAppService(
 
       var records = await AsyncExecuter.ToListAsync(query);
 
-      var entities = await MapToGetListOutputDtosAsync(records);
-
-      return new ListResultDto<FaceRecordDto>(entities);
+      return new ListResultDto<FaceRecordDto>(await MapToGetListOutputDtosAsync(records));
    }
 }

@@ -147,8 +147,7 @@ public class FaceRecordAppService : ReadOnlyAppService<
                 {
                     return GetDefaultRecord(deviceNo);
                 }
-                var dto = await MapToGetOutputDtoAsync(entity);
-                return dto;
+                return await MapToGetOutputDtoAsync(entity);
             }
         }
     }
@@ -163,8 +162,7 @@ public class FaceRecordAppService : ReadOnlyAppService<
             return GetDefaultRecord(employeeId:employeeId);
         }
         var entity = await GetEntityByIdAsync(recordEmployee.LastRecordId);
-        var dto = await MapToGetOutputDtoAsync(entity);
-        return dto;
+        return await MapToGetOutputDtoAsync(entity);
     }
 
     private FaceRecordDto GetDefaultRecord(string deviceNo = "",Guid? employeeId = null)
